@@ -79,8 +79,8 @@ namespace MyLibrary
         public void DeleteArchiveFromPeriod(DateTime startDate, DateTime endDate)
         {
             // The root comes from the system folder, such as C:\ on Windows, so the target folder
-            // is the same whatever the working directory is.
-            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            // is the same whatever the working directory is; where that folder has none, it is /.
+            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) ?? "/";
             string archiveDirectory = Path.Combine(driveRoot, "path_to_archive_directory");
 
             if (Directory.Exists(archiveDirectory))
@@ -103,7 +103,7 @@ namespace MyLibrary
         // Method to archive logs from a period
         public void ArchiveLogsFromPeriod(DateTime startDate, DateTime endDate)
         {
-            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) ?? "/";
             string logDirectory = Path.Combine(driveRoot, "path_to_log_directory");
 
             if (Directory.Exists(logDirectory))
@@ -183,7 +183,7 @@ namespace MyLibrary
         // Method to delete logs from a period
         public void DeleteLogsFromPeriod(DateTime startDate, DateTime endDate)
         {
-            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) ?? "/";
             string logDirectory = Path.Combine(driveRoot, "path_to_log_directory");
 
             if (Directory.Exists(logDirectory))
@@ -203,7 +203,7 @@ namespace MyLibrary
         // Method to count total logs in a period
         public int CountTotalAvailableLogsInPeriod(DateTime startDate, DateTime endDate)
         {
-            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            string driveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) ?? "/";
             string logDirectory = Path.Combine(driveRoot, "path_to_log_directory");
             int totalLogs = 0;
 

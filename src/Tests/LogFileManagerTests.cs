@@ -1,31 +1,42 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 
 namespace MyLibrary.Tests
 {
     /// <summary>
-    /// Every test runs on relative paths in the working directory, which Setup creates and Cleanup
-    /// removes.
+    /// The tests run on the manager's own fixed folders under the system drive root, and on a log
+    /// file in the working directory, which Setup creates and Cleanup removes.
     /// </summary>
+    [TestClass]
     public class LogFileManagerTests
     {
         private const string LogFilePath = "test_log.txt";
-        private const string ArchiveDirectory = "test_archive";
-        private const string LogDirectory = "test_logs";
-        private const string RemoteServerUrl = "http://example.com/upload";
+        // Same root rule as the manager
+        private static readonly string DriveRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) ?? "/";
+        private static readonly string ArchiveDirectory = Path.Combine(DriveRoot, "path_to_archive_directory");
+        private static readonly string LogDirectory = Path.Combine(DriveRoot, "path_to_log_directory");
 
         [TestInitialize]
         public void Setup()
         {
-            // The lines use "Error:", not "ERROR:", which the manager matches case-sensitively.
-            File.WriteAllText(LogFilePath, "Error: Test error\nError: Another error");
-            // These folders are relative to the working directory, while the manager's period
-            // methods use fixed folders under the system drive root.
+            // Two messages, one of them twice; the "Error:" line is not counted.
+            File.WriteAllText(LogFilePath, "ERROR: Test error\nERROR: Another error\n x ERROR: Test error \nError: Other error");
             Directory.CreateDirectory(ArchiveDirectory);
             Directory.CreateDirectory(LogDirectory);
+            Directory.CreateDirectory(Path.Combine(LogDirectory, "old"));
+            File.WriteAllText(Path.Combine(ArchiveDirectory, "archive.zip"), "archive");
+            // 500 bytes, 2 KB and 20 KB, the last in a subfolder
+            File.WriteAllText(Path.Combine(LogDirectory, "small.log"), new string('x', 500));
+            File.WriteAllText(Path.Combine(LogDirectory, "medium.log"), new string('x', 2048));
+            File.WriteAllText(Path.Combine(LogDirectory, "old", "large.log"), new string('x', 20480));
         }
 
         [TestCleanup]
@@ -61,8 +72,7 @@ namespace MyLibrary.Tests
             var endDate = DateTime.Now;
             logFileManager.DeleteArchiveFromPeriod(startDate, endDate);
 
-            // The manager never deletes folders, only files inside its own fixed archive folder.
-            Assert.IsFalse(Directory.Exists(ArchiveDirectory));
+            Assert.IsFalse(Directory.EnumerateFiles(ArchiveDirectory, "*", SearchOption.AllDirectories).Any());
         }
 
         [TestMethod]
@@ -73,21 +83,53 @@ namespace MyLibrary.Tests
             var endDate = DateTime.Now;
             logFileManager.ArchiveLogsFromPeriod(startDate, endDate);
 
-            // Only the local test folder is searched, and the manager writes its zip somewhere
-            // else.
             var archives = Directory.GetFiles(LogDirectory, "*.zip", SearchOption.AllDirectories);
             Assert.IsTrue(archives.Length > 0);
+            string archivePath = Path.Combine(LogDirectory, $"Logs_{startDate:yyyyMMdd}_{endDate:yyyyMMdd}.zip");
+            using (ZipArchive archive = ZipFile.OpenRead(archivePath))
+            {
+                CollectionAssert.AreEquivalent(new[] { "small.log", "medium.log", "large.log" }, archive.Entries.Select(entry => entry.Name).ToList());
+            }
+            CollectionAssert.AreEqual(new[] { archivePath }, Directory.GetFiles(LogDirectory, "*", SearchOption.AllDirectories));
         }
 
         [TestMethod]
         public void UploadLogsToRemoteServer_ValidFiles_UploadsSuccessful()
         {
             var logFileManager = new LogFileManager();
-            // Setup leaves this folder empty, so the call gets an empty list and posts nothing.
-            var filesToUpload = Directory.GetFiles(LogDirectory, "*.zip", SearchOption.AllDirectories);
-            // There is no assertion: the manager catches upload errors itself, so the test passes
-            // unless an exception escapes.
-            logFileManager.UploadLogsToRemoteServerAsync(filesToUpload, RemoteServerUrl).Wait();
+            string smallLog = Path.Combine(LogDirectory, "small.log");
+            var filesToUpload = new[] { LogFilePath, Path.Combine(LogDirectory, "missing.log"), smallLog };
+
+            // A listener on a free local port takes the place of the server.
+            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
+            portFinder.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/upload/");
+            listener.Start();
+
+            // Each upload waits for its response, so every request has been answered once the
+            // upload task ends.
+            List<byte[]> bodies = new List<byte[]>();
+            Task upload = logFileManager.UploadLogsToRemoteServerAsync(filesToUpload, $"http://127.0.0.1:{port}/upload/");
+            Task<HttpListenerContext> next = listener.GetContextAsync();
+            while (Task.WaitAny(next, upload) == 0)
+            {
+                HttpListenerContext context = next.Result;
+                Assert.AreEqual("POST", context.Request.HttpMethod);
+                MemoryStream body = new MemoryStream();
+                context.Request.InputStream.CopyTo(body);
+                bodies.Add(body.ToArray());
+                context.Response.Close();
+                next = listener.GetContextAsync();
+            }
+            upload.Wait();
+            listener.Close();
+
+            Assert.AreEqual(2, bodies.Count);
+            CollectionAssert.AreEqual(File.ReadAllBytes(LogFilePath), bodies[0]);
+            CollectionAssert.AreEqual(File.ReadAllBytes(smallLog), bodies[1]);
         }
 
         [TestMethod]
@@ -109,9 +151,24 @@ namespace MyLibrary.Tests
             var endDate = DateTime.Now;
             int totalLogs = logFileManager.CountTotalAvailableLogsInPeriod(startDate, endDate);
 
-            // The count is compared with the local test folder, while the manager counts its own
-            // fixed folder.
             Assert.AreEqual(Directory.GetFiles(LogDirectory, "*", SearchOption.AllDirectories).Length, totalLogs);
+        }
+
+        [TestMethod]
+        public void PeriodMethods_PeriodWithoutFilesOrMissingFolder_ChangeAndCountNothing()
+        {
+            var logFileManager = new LogFileManager();
+            var startDate = DateTime.Now.AddYears(-1).AddMonths(-1);
+            var endDate = DateTime.Now.AddYears(-1);
+            logFileManager.DeleteLogsFromPeriod(startDate, endDate);
+            logFileManager.DeleteArchiveFromPeriod(startDate, endDate);
+
+            Assert.AreEqual(0, logFileManager.CountTotalAvailableLogsInPeriod(startDate, endDate));
+            Assert.AreEqual(3, Directory.GetFiles(LogDirectory, "*", SearchOption.AllDirectories).Length);
+            Assert.AreEqual(1, Directory.GetFiles(ArchiveDirectory, "*", SearchOption.AllDirectories).Length);
+
+            Directory.Delete(LogDirectory, true);
+            Assert.AreEqual(0, logFileManager.CountTotalAvailableLogsInPeriod(DateTime.Now.AddDays(-7), DateTime.Now));
         }
 
         [TestMethod]
@@ -123,7 +180,6 @@ namespace MyLibrary.Tests
             int maxSizeKB = 10; // Maximum size for files
             var matchingFiles = logFileManager.SearchLogsPerSize(logDirectory, minSizeKB, maxSizeKB);
 
-            // Setup creates no files in this folder, so this assertion needs data from elsewhere.
             Assert.IsTrue(matchingFiles.Count > 0); // Ensure files were returned
             foreach (var file in matchingFiles)
             {
@@ -131,6 +187,8 @@ namespace MyLibrary.Tests
                 long fileSizeKB = fileInfo.Length / 1024;
                 Assert.IsTrue(fileSizeKB >= minSizeKB && fileSizeKB <= maxSizeKB); // Validate size range
             }
+            // Only the 2 KB file of Setup's 500 bytes, 2 KB and 20 KB is in range.
+            CollectionAssert.AreEqual(new[] { Path.Combine(LogDirectory, "medium.log") }, matchingFiles);
         }
 
         [TestMethod]
@@ -138,9 +196,7 @@ namespace MyLibrary.Tests
         {
             var logFileManager = new LogFileManager();
             string logDirectory = LogDirectory;
-            // The value is relative, while the file paths from the scan may carry a different
-            // form, so the string match decides what comes back.
-            string searchDirectory = LogDirectory; // Search within the same log directory
+            string searchDirectory = Path.Combine(LogDirectory, "OLD"); // Search the subfolder, case ignored
 
             var matchingFiles = logFileManager.SearchLogsPerDirectory(logDirectory, searchDirectory);
             Assert.IsTrue(matchingFiles.Count > 0); // Ensure files were returned
@@ -148,6 +204,7 @@ namespace MyLibrary.Tests
             {
                 Assert.IsTrue(Path.GetDirectoryName(file).Equals(searchDirectory, StringComparison.OrdinalIgnoreCase)); // Validate directory
             }
+            CollectionAssert.AreEqual(new[] { Path.Combine(LogDirectory, "old", "large.log") }, matchingFiles);
         }
     }
 }
