@@ -117,6 +117,8 @@ namespace MyLibrary
                 // delete and count methods, also see the zip files.
                 string archivePath = Path.Combine(logDirectory, archiveName);
 
+                List<string> archivedFiles = new List<string>();
+
                 // Create mode throws if a zip for the same date range already exists.
                 using (ZipArchive archive = ZipFile.Open(archivePath, ZipArchiveMode.Create))
                 {
@@ -130,11 +132,16 @@ namespace MyLibrary
                             // Entries use only the file name, so two files with the same name in
                             // different subfolders give duplicate entry names.
                             archive.CreateEntryFromFile(logFile, Path.GetFileName(logFile));
-                            // Each original is deleted right after its entry is written, so an
-                            // exception part-way leaves the earlier files only in the zip.
-                            File.Delete(logFile); // Delete original log file after archiving
+                            archivedFiles.Add(logFile);
                         }
                     }
+                }
+
+                // The originals are deleted only once the zip is complete, so an exception
+                // part-way leaves every one of them in place.
+                foreach (string logFile in archivedFiles)
+                {
+                    File.Delete(logFile); // Delete original log file after archiving
                 }
             }
         }

@@ -94,6 +94,20 @@ namespace MyLibrary.Tests
         }
 
         [TestMethod]
+        public void ArchiveLogsFromPeriod_LaterFileUnreadable_KeepsEveryOriginal()
+        {
+            var logFileManager = new LogFileManager();
+            // The subfolder's file comes after the top-level ones and is held open, so adding it fails.
+            using (FileStream locked = new FileStream(Path.Combine(LogDirectory, "old", "large.log"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.ThrowsExactly<IOException>(() => logFileManager.ArchiveLogsFromPeriod(DateTime.Now.AddDays(-7), DateTime.Now));
+            }
+
+            Assert.IsTrue(File.Exists(Path.Combine(LogDirectory, "small.log")));
+            Assert.IsTrue(File.Exists(Path.Combine(LogDirectory, "medium.log")));
+        }
+
+        [TestMethod]
         public void UploadLogsToRemoteServer_ValidFiles_UploadsSuccessful()
         {
             var logFileManager = new LogFileManager();
