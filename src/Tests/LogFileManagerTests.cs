@@ -97,7 +97,8 @@ namespace MyLibrary.Tests
         public void ArchiveLogsFromPeriod_LaterFileUnreadable_KeepsEveryOriginal()
         {
             var logFileManager = new LogFileManager();
-            // The subfolder's file comes after the top-level ones and is held open, so adding it fails.
+            // The subfolder's file comes after the top-level ones and is held open, so adding it
+            // fails.
             using (FileStream locked = new FileStream(Path.Combine(LogDirectory, "old", "large.log"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
             {
                 Assert.ThrowsExactly<IOException>(() => logFileManager.ArchiveLogsFromPeriod(DateTime.Now.AddDays(-7), DateTime.Now));
