@@ -126,8 +126,8 @@ namespace MyLibrary
                     {
                         // This filter uses the last write time, unlike the other period methods,
                         // which use creation time.
-                        DateTime creationTime = File.GetLastWriteTime(logFile);
-                        if (creationTime >= startDate && creationTime <= endDate)
+                        DateTime lastWriteTime = File.GetLastWriteTime(logFile);
+                        if (lastWriteTime >= startDate && lastWriteTime <= endDate)
                         {
                             // Entries use only the file name, so two files with the same name in
                             // different subfolders give duplicate entry names.
